@@ -182,30 +182,26 @@ namespace PixcavatorFrameworkNET
 
         public void CalculateProperties(bool suspendShapeCreation)
         {
-            int totalI0 = _integral[0];
-            int totalI1 = totalI0 != 0 ? _integral[1] / totalI0 : 0;
-            int totalI2 = totalI0 != 0 ? _integral[2] / totalI0 : 0;
-            _location.X = totalI1;
-            _location.Y = totalI2;
+            int integral0 = _integral[0];
+            _location.X = integral0 != 0 ? _integral[1] / integral0 : 0;
+            _location.Y = integral0 != 0 ? _integral[2] / integral0 : 0;
 
             int alt0 = _totalIntegral[0];
-            int alt1 = alt0 != 0 ? _totalIntegral[1] / alt0 : 0;
-            int alt2 = alt0 != 0 ? _totalIntegral[2] / alt0 : 0;
-            _altLocation.X = alt1;
-            _altLocation.Y = alt2;
+            _altLocation.X = alt0 != 0 ? _totalIntegral[1] / alt0 : 0;
+            _altLocation.Y = alt0 != 0 ? _totalIntegral[2] / alt0 : 0;
 
             _type = _dim == 1 ? PixObjectType.Light : PixObjectType.Dark;
-            _size = Math.Abs(totalI0);
+            _size = Math.Abs(integral0);
             _contrast = _dim == 1 ? _death - _frame + 1 : _frame - _birth + 1;
             _intensity = _dim == 1 ? _death : _birth - 1;
             _saliency = Math.Abs(alt0);
-            double perimeter = totalI0 != 0 ? _length : 0;
-            int curvature = totalI0 != 0 ? _curvature : 0;
-            perimeter = totalI0 != 0 ? perimeter - curvature + curvature / 1.4142 : 0;
+            double perimeter = integral0 != 0 ? _length : 0;
+            int curvature = integral0 != 0 ? _curvature : 0;
+            perimeter = integral0 != 0 ? perimeter - curvature + curvature / 1.4142 : 0;
             _perimeter = (int)perimeter;
-            _roundness = (int)(totalI0 != 0 ? Math.Round(100 * Math.Abs(totalI0 * 4d * 3.1417 / (1d * perimeter * perimeter))) : 0);
+            _roundness = (int)(integral0 != 0 ? Math.Round(100 * Math.Abs(integral0 * 4d * 3.1417 / (perimeter * perimeter))) : 0);
             _border = _dim == 1 ? _frame - 1 : _frame;
-            _avgContrast = totalI0 == 0 ? 0 : Math.Abs(alt0) / Math.Abs(totalI0);
+            _avgContrast = integral0 == 0 ? 0 : Math.Abs(alt0) / Math.Abs(integral0);
         }
     }
 
