@@ -35,11 +35,9 @@ namespace PixcavatorFrameworkNET
                 return false;
             }
 
-            object[] arguments = null;
             object value = integer1;
 
-            Type objType = typeof(PixObject);
-            PropertyInfo propertyInfo = objType.GetProperty(propertyName);
+            PropertyInfo propertyInfo = typeof(PixObject).GetProperty(propertyName);
             if (propertyInfo.PropertyType.IsArray)
             {
                 int integer2 = GetNextInt(streamReader);
@@ -52,11 +50,9 @@ namespace PixcavatorFrameworkNET
                 {
                     return false;
                 }
-                int[] integers = new int[] { integer1, integer2, integer3 };
-                arguments = new object[0];
-                value = integers;
+                value = new int[] { integer1, integer2, integer3 };
             }
-            propertyInfo.SetValue(obj, value, arguments);
+            propertyInfo.SetValue(obj, value);
 
             return true;
         }
