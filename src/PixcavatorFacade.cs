@@ -41,7 +41,7 @@ namespace PixcavatorFrameworkNET
             IntPtr module;
             NativeMethods.GetModuleHandleExA(0, moduleName, out module);
             IntPtr procAnalysis = NativeMethods.GetProcAddress(module, "AnalysisWrapper");
-            AnalysisWrapperDelegate analysisWrapper = (AnalysisWrapperDelegate)Marshal.GetDelegateForFunctionPointer(procAnalysis, typeof(AnalysisWrapperDelegate));
+            AnalysisWrapperDelegate analysisWrapper = Marshal.GetDelegateForFunctionPointer<AnalysisWrapperDelegate>(procAnalysis);
 
             ndoR = 0;
             nloR = 0;
@@ -52,7 +52,7 @@ namespace PixcavatorFrameworkNET
 
             try
             {
-                analysisWrapper(PixcavatorFacade.inputFile, PixcavatorFacade.outputFile, PixcavatorFacade.outputPointsFile, PixcavatorFacade.size, PixcavatorFacade.contrast, PixcavatorFacade.roundness, PixcavatorFacade.saliency, channel, ref ndoR, ref nloR, ref ndoG, ref nloG, ref ndoB, ref nloB);
+                analysisWrapper(inputFile, outputFile, outputPointsFile, size, contrast, roundness, saliency, channel, ref ndoR, ref nloR, ref ndoG, ref nloG, ref ndoB, ref nloB);
             }
             catch
             {
